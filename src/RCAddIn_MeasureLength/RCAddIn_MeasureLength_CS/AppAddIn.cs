@@ -92,10 +92,8 @@ namespace RCAddInMeasureCS {
 			Command command = (Command)sender;
 
 			// 結果ダイアログの表示
-			RootProWindow wind = new RootProWindow(this);
-			FormResult result = new FormResult();
-			result.Show(wind);
-			formResult = result;
+			formResult = new FormResult();
+			formResult.Show(new RootProWindow(this));
 
 			// このコマンドが入力するパラメータが変更されたときのイベントをバインドする
 			command.ParameterChanged += command_ParameterChanged;
