@@ -30,7 +30,6 @@ namespace RootPro.RootProCAD.Command {
 	/// パラメータが変更された時のイベントの引数
 	/// </summary>
 	public class CommandParameterChangedEventArgs : EventArgs {
-		public int ParameterID { get; internal set; }
 	}
 
 	/// <summary>
@@ -64,7 +63,7 @@ namespace RootPro.RootProCAD.Command {
 		/// </summary>
 		internal void SetShape(Shape shape) {
 			Shape = (shape == null) ? null : new PickedShape { Shape = shape };
-			command.OnParameterChanged(ID);
+			command.OnParameterChanged();
 		}
 
 		public void SetEmpty() {
@@ -120,8 +119,8 @@ namespace RootPro.RootProCAD.Command {
 			End?.Invoke(this, EventArgs.Empty);
 		}
 
-		internal void OnParameterChanged(int id) {
-			ParameterChanged?.Invoke(this, new CommandParameterChangedEventArgs { ParameterID = id });
+		internal void OnParameterChanged() {
+			ParameterChanged?.Invoke(this, new CommandParameterChangedEventArgs());
 		}
 	}
 

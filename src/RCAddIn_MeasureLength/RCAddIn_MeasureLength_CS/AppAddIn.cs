@@ -123,9 +123,6 @@ namespace RCAddInMeasureCS {
 		/// <param name="e"></param>
 		private void command_ParameterChanged(Object sender, CommandParameterChangedEventArgs e) {
 			Command command = (Command)sender;
-			int parameterID = e.ParameterID;
-			ParameterItem item = command.GetParameterItemByID(parameterID);
-
 			ShapeParameterItem shapeParamItem = (ShapeParameterItem)command.GetParameterItemByID(0);
 			if (shapeParamItem.IsEmpty) {
 				return;
