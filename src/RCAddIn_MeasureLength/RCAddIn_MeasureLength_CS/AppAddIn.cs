@@ -45,7 +45,7 @@ namespace RCAddInMeasureCS {
 			Command command = CommandManager.AddCommand(LengthCommandName, Resources.CommandName);
 
 			// パラメータを作る
-			ShapeParameterItem parameter = (ShapeParameterItem)command.ParameterGroups.Add(ParameterItemType.Shape, 0, (Resources.ShapeParameterName)).CurrentItem;
+			ShapeParameterItem parameter = (ShapeParameterItem)command.ParameterGroups.Add(ParameterItemType.Shape, 0, Resources.ShapeParameterName).CurrentItem;
 			parameter.ShapeTypeFilter = ShapeTypeFilters.Line | ShapeTypeFilters.Polyline;
 			parameter.Description = Resources.ShapeParameterDescription;
 
